@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Risovalka.NET
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,187 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Threading;
+using System.Windows.Media.Imaging;
+
+namespace Risovalka.NET
+    {
+        /// <summary>
+        /// Flood fill on the shown bitmap. All state is static, so only one fill can run at a time.
+        /// </summary>
+        class PaintEngine
+        {
+            static Color cyrrentColor=Colors.White;
+            static Color baseColor;
+            static bool[,] tmp;
+            static bool[,] bf;
+            static int w;
+            static int h;
+            public static bool can_undo = false;
+            public static WriteableBitmap undo_bmp;
+            static Exception exception = null;
+            /// <summary>
+            /// Reads pixel (x, y) with 1-based coordinates from a row-major ARGB buffer. Its index
+            /// is (y-1)*w + x-1, so (1,1) is element 0 and (3,2) with w=10 is element 12. A y of 0
+            /// is treated as 1.
+            /// </summary>
+            static Color GetPixel(uint[] a, int x, int y, int w)
+            {
+                Color c =new Color();
+                if (y == 0) y = 1;
+                int n=(y - 1) * w + x - 1;
+                c.R = (byte)((a[n] >> 16) & 0xffu);
+                c.G = (byte)((a[n] >> 8) & 0xffu);
+                c.B = (byte)(a[n] & 0xffu);
+                c.A = (byte)((a[n] >> 24) & 0xffu);
+                return c;
+            }
+            
+            static int n = 0;
+
+            /// <summary>
+            /// Packs the current fill colour as A&lt;&lt;24 | R&lt;&lt;16 | G&lt;&lt;8 | B. Opaque
+            /// red gives 0xFFFF0000.
+            /// </summary>
+            static uint Color2Int(Color c)
+            {
+                uint result,A,R,G,B;
+                A = ((uint)cyrrentColor.A) << 24;
+                R = ((uint)cyrrentColor.R) << 16;
+                G = ((uint)cyrrentColor.G) << 8;
+                B=cyrrentColor.B;
+                result = A + R + G + B;
+                return result;
+            }
+
+            /// <summary>
+            /// Carries the start point into the worker thread in one boxed object. Values are cut
+            /// to 16 bits.
+            /// </summary>
+            struct shortpoint
+            {
+                public short x,y;
+                public shortpoint(int x,int y)
+                {
+                    this.x=(short)x;
+                    this.y=(short)y;
+                }
+            };
+
+
+            public static void setColor(Color c)
+            {
+                cyrrentColor = c;
+            }
+
+            /// <summary>
+            /// Runs on the worker thread. Any exception is stored in a field so BeginPaint can
+            /// rethrow it after Join.
+            /// </summary>
+            private static void RePaint(object obj)
+            {
+                exception = null;
+                try
+                {
+                    shortpoint sp = (shortpoint)obj;
+                    paint(sp.x, sp.y);
+                }
+                catch (Exception e)
+                {
+                    exception = e;
+                }
+            }
+
+            /// <summary>
+            /// Marks every connected pixel in tmp, moving through the four neighbours. Pixels
+            /// already marked or flagged in bf stop it. Left and up moves need x or y above 1.
+            /// </summary>
+            private static void paint(short x, short y)
+            {
+                try
+                {
+                    n++;
+                    if (tmp[x, y] || bf[x, y])
+                        return;
+                    tmp[x, y] = true;
+                    if (x > 1)
+                        paint((short)(x - 1), y);
+                    if(y>1)
+                        paint(x, (short)(y - 1));
+                    if (x < w - 1)
+                        paint((short)(x + 1), y);
+                    if(y<h-1)
+                        paint(x, (short)(y + 1));
+                }
+                catch (Exception e)
+                {
+                    throw e;
+                }
+            }
+
+            public static void BeginPaint(Image img, int x, int y)
+            {
+                // Snapshot taken before any change, so the catch below and Undo can both restore
+                // it.
+                undo_bmp = new WriteableBitmap((BitmapSource)img.Source);
+                try
+                {
+                    FormatConvertedBitmap ps = new FormatConvertedBitmap();
+                    ps.BeginInit();
+                    ps.Source = (BitmapSource)img.Source;
+                    // Converting to Bgr32 gives exactly one uint per pixel, which the buffer and
+                    // indexing rely on.
+                    ps.DestinationFormat = PixelFormats.Bgr32;
+                    ps.EndInit();
+                    WriteableBitmap wb = new WriteableBitmap(ps);
+                    w = (int)wb.PixelWidth;
+                    h = (int)wb.PixelHeight;
+                    uint[] buffer = new uint[wb.PixelWidth * wb.PixelHeight];
+                    // Stride rounded up to whole bytes. For example, 100 pixels at 32 bpp give 400
+                    // bytes per row.
+                    int row_bytes = (wb.PixelWidth * wb.Format.BitsPerPixel + 7) / 8;
+                    wb.CopyPixels(buffer, row_bytes, 0);
+                    baseColor = GetPixel(buffer, x, y, w);
+                    bf = new bool[wb.PixelWidth, wb.PixelHeight];
+                    tmp = new bool[wb.PixelWidth, wb.PixelHeight];
+                    int i,j;
+                    for(i=1;i<h;i++)
+                        for (j = 1; j < w; j++)
+                        {
+                            // Any pixel whose colour differs from the clicked pixel becomes a wall
+                            // for the fill.
+                            if (GetPixel(buffer, j, i, w) != baseColor)
+                                bf[j, i] = true;
+                        }
+                    ParameterizedThreadStart pts=new ParameterizedThreadStart(RePaint);
+                    // The recursion can go one level deep per pixel, so the thread gets a stack in
+                    // proportion to the area. 100x100 pixels give 620,000 bytes. Join makes the
+                    // call synchronous.
+                    Thread th = new Thread(pts, h * w * 62);
+                    th.Start(new shortpoint(x, y));
+                    th.Join();
+                    if (exception != null)
+                        throw exception;
+
+                    for (i = 1; i < wb.PixelHeight; i++)
+                        for (j = 1; j < wb.PixelWidth; j++)
+                        {
+                            if (tmp[j, i])
+                                buffer[j+(i-1)*wb.PixelWidth-1] = Color2Int(cyrrentColor);
+                        }
+                    Int32Rect rect = new Int32Rect(0, 0, wb.PixelWidth, wb.PixelHeight);
+                    wb.WritePixels(rect, buffer, row_bytes, 0);
+                    // can_undo is set only after the new bitmap is in place. Any failure above
+                    // restores the snapshot instead.
+                    img.Source = wb;
+                    can_undo = true;
+                }
+                catch(Exception)
+                {
+                    img.Source = undo_bmp;
+                }
+            }
+        }
+    }
