@@ -25,5 +25,11 @@ public class StartTest
         Assert.Contains(Path.ChangeExtension(startupUri.ToLowerInvariant(), ".baml"), baml);
         Assert.Contains("aboutform.baml", baml);
 
+        // The icon and the three sounds that Window1's constructor loads by manifest name.
+        var names = exe.GetManifestResourceNames();
+        foreach (string name in new[] { "Risovalka.paint.ico", "Risovalka.sound.bul.wav",
+                                        "Risovalka.sound.stuk.wav", "Risovalka.sound.change.wav" })
+            Assert.Contains(name, names);
+
     }
 }
