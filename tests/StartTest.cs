@@ -31,5 +31,7 @@ public class StartTest
                                         "Risovalka.sound.stuk.wav", "Risovalka.sound.change.wav" })
             Assert.Contains(name, names);
 
+        // The gallery that Window1's constructor lists from ./pictures beside the exe.
+        Assert.NotEmpty(Directory.GetFiles(Path.Combine(programDir, "pictures"), "*.png"));
     }
 }
