@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -97,23 +98,33 @@ namespace Risovalka.NET
             /// <summary>
             /// Marks every connected pixel in tmp, moving through the four neighbours. Pixels
             /// already marked or flagged in bf stop it. Left and up moves need x or y above 1.
+            /// Pixels still to visit wait on a stack of their own, so a large region cannot
+            /// overflow the thread's stack.
             /// </summary>
             private static void paint(short x, short y)
             {
                 try
                 {
-                    n++;
-                    if (tmp[x, y] || bf[x, y])
-                        return;
-                    tmp[x, y] = true;
-                    if (x > 1)
-                        paint((short)(x - 1), y);
-                    if(y>1)
-                        paint(x, (short)(y - 1));
-                    if (x < w - 1)
-                        paint((short)(x + 1), y);
-                    if(y<h-1)
-                        paint(x, (short)(y + 1));
+                    Stack<shortpoint> todo = new Stack<shortpoint>();
+                    todo.Push(new shortpoint(x, y));
+                    while (todo.Count > 0)
+                    {
+                        shortpoint p = todo.Pop();
+                        x = p.x;
+                        y = p.y;
+                        n++;
+                        if (tmp[x, y] || bf[x, y])
+                            continue;
+                        tmp[x, y] = true;
+                        if (x > 1)
+                            todo.Push(new shortpoint(x - 1, y));
+                        if(y>1)
+                            todo.Push(new shortpoint(x, y - 1));
+                        if (x < w - 1)
+                            todo.Push(new shortpoint(x + 1, y));
+                        if(y<h-1)
+                            todo.Push(new shortpoint(x, y + 1));
+                    }
                 }
                 catch (Exception e)
                 {
@@ -123,9 +134,9 @@ namespace Risovalka.NET
 
             public static void BeginPaint(Image img, int x, int y)
             {
-                // Snapshot taken before any change, so the catch below and Undo can both restore
-                // it.
-                undo_bmp = new WriteableBitmap((BitmapSource)img.Source);
+                // Snapshot taken before any change, so the catch below can restore it. It becomes
+                // the undo step only once the fill succeeds.
+                WriteableBitmap snapshot = new WriteableBitmap((BitmapSource)img.Source);
                 try
                 {
                     FormatConvertedBitmap ps = new FormatConvertedBitmap();
@@ -156,10 +167,9 @@ namespace Risovalka.NET
                                 bf[j, i] = true;
                         }
                     ParameterizedThreadStart pts=new ParameterizedThreadStart(RePaint);
-                    // The recursion can go one level deep per pixel, so the thread gets a stack in
-                    // proportion to the area. 100x100 pixels give 620,000 bytes. Join makes the
-                    // call synchronous.
-                    Thread th = new Thread(pts, h * w * 62);
+                    // The fill keeps its own stack of pixels, so the thread's default stack is
+                    // enough. Join makes the call synchronous.
+                    Thread th = new Thread(pts);
                     th.Start(new shortpoint(x, y));
                     th.Join();
                     if (exception != null)
@@ -173,14 +183,15 @@ namespace Risovalka.NET
                         }
                     Int32Rect rect = new Int32Rect(0, 0, wb.PixelWidth, wb.PixelHeight);
                     wb.WritePixels(rect, buffer, row_bytes, 0);
-                    // can_undo is set only after the new bitmap is in place. Any failure above
-                    // restores the snapshot instead.
+                    // undo_bmp and can_undo are set only after the new bitmap is in place. Any
+                    // failure above restores the snapshot instead and keeps the earlier undo step.
                     img.Source = wb;
+                    undo_bmp = snapshot;
                     can_undo = true;
                 }
                 catch(Exception)
                 {
-                    img.Source = undo_bmp;
+                    img.Source = snapshot;
                 }
             }
         }

@@ -139,8 +139,9 @@ namespace Risovalka.NET
 
         AboutForm about_win;
         /// <summary>
-        /// One about window is created and reused. It is sized and placed to cover this window
-        /// exactly, and this window is disabled until the about window re-enables it.
+        /// One about window is created and reused until it is closed. It is sized and placed to
+        /// cover this window exactly, and this window is disabled until the about window
+        /// re-enables it.
         /// </summary>
         void ShowAboutForm()
         {
@@ -149,6 +150,7 @@ namespace Risovalka.NET
                 about_win = new AboutForm();
                 about_win.Owner = this;
                 about_win.Icon = Icon;
+                about_win.Closed += (s, e) => about_win = null;
             }
             about_win.WindowState = WindowState;
             about_win.Left = Left;
@@ -180,6 +182,7 @@ namespace Risovalka.NET
                     about_win = new AboutForm();
                     about_win.Owner = this;
                     about_win.Icon = Icon;
+                    about_win.Closed += (s, e) => about_win = null;
                 }
 
                 Label capation = new Label();
@@ -270,9 +273,8 @@ namespace Risovalka.NET
                 {
                     PngBitmapEncoder enc = new PngBitmapEncoder();
                     enc.Frames.Add(BitmapFrame.Create((BitmapSource)MyPicture.Source));
-                    Stream stream = File.Create(sfd.FileName);
-                    enc.Save(stream);
-                    stream.Close();
+                    using (Stream stream = File.Create(sfd.FileName))
+                        enc.Save(stream);
                 }
                 catch
                 {
