@@ -14,7 +14,7 @@ namespace Risovalka.NET
         /// </summary>
         class PaintEngine
         {
-            static Color cyrrentColor=Colors.White;
+            static Color currentColor=Colors.White;
             static Color baseColor;
             static bool[,] tmp;
             static bool[,] bf;
@@ -49,10 +49,10 @@ namespace Risovalka.NET
             static uint Color2Int(Color c)
             {
                 uint result,A,R,G,B;
-                A = ((uint)cyrrentColor.A) << 24;
-                R = ((uint)cyrrentColor.R) << 16;
-                G = ((uint)cyrrentColor.G) << 8;
-                B=cyrrentColor.B;
+                A = ((uint)currentColor.A) << 24;
+                R = ((uint)currentColor.R) << 16;
+                G = ((uint)currentColor.G) << 8;
+                B=currentColor.B;
                 result = A + R + G + B;
                 return result;
             }
@@ -74,7 +74,7 @@ namespace Risovalka.NET
 
             public static void setColor(Color c)
             {
-                cyrrentColor = c;
+                currentColor = c;
             }
 
             /// <summary>
@@ -179,7 +179,7 @@ namespace Risovalka.NET
                         for (j = 1; j < wb.PixelWidth; j++)
                         {
                             if (tmp[j, i])
-                                buffer[j+(i-1)*wb.PixelWidth-1] = Color2Int(cyrrentColor);
+                                buffer[j+(i-1)*wb.PixelWidth-1] = Color2Int(currentColor);
                         }
                     Int32Rect rect = new Int32Rect(0, 0, wb.PixelWidth, wb.PixelHeight);
                     wb.WritePixels(rect, buffer, row_bytes, 0);

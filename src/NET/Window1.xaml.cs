@@ -185,16 +185,16 @@ namespace Risovalka.NET
                     about_win.Closed += (s, e) => about_win = null;
                 }
 
-                Label capation = new Label();
-                capation.Content = about_win.RisovalkaCaption.Content;
-                capation.Style = about_win.RisovalkaCaption.Style;
-                capation.Foreground = about_win.RisovalkaCaption.Foreground;
-                capation.FontStyle = about_win.RisovalkaCaption.FontStyle;
-                capation.FontFamily = about_win.RisovalkaCaption.FontFamily;
-                capation.FontSize = 28;
-                capation.HorizontalAlignment=HorizontalAlignment.Left;
-                capation.Margin = new Thickness(1);
-                DockPanel.SetDock(capation,Dock.Top);
+                Label caption = new Label();
+                caption.Content = about_win.RisovalkaCaption.Content;
+                caption.Style = about_win.RisovalkaCaption.Style;
+                caption.Foreground = about_win.RisovalkaCaption.Foreground;
+                caption.FontStyle = about_win.RisovalkaCaption.FontStyle;
+                caption.FontFamily = about_win.RisovalkaCaption.FontFamily;
+                caption.FontSize = 28;
+                caption.HorizontalAlignment=HorizontalAlignment.Left;
+                caption.Margin = new Thickness(1);
+                DockPanel.SetDock(caption,Dock.Top);
                 
                 Label footer=new Label();
                 footer.Content = "(c) Example-software 2009  --  http://www.example-software.example/";
@@ -210,7 +210,7 @@ namespace Risovalka.NET
                 // DockPanel lets its last child fill the remaining space. The picture is therefore
                 // added after the caption and the footer.
                 DockPanel DockLayout=new DockPanel();
-                DockLayout.Children.Add(capation);
+                DockLayout.Children.Add(caption);
                 DockLayout.Children.Add(footer_panel);
                 DockLayout.Children.Add(prn_bmp);
                 DockLayout.Margin=new Thickness(25);
