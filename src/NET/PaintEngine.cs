@@ -16,8 +16,8 @@ namespace Risovalka.NET
         {
             static Color currentColor=Colors.White;
             static Color baseColor;
-            static bool[,] tmp;
-            static bool[,] bf;
+            static bool[,] filled;
+            static bool[,] walls;
             static int w;
             static int h;
             public static bool can_undo = false;
@@ -40,7 +40,7 @@ namespace Risovalka.NET
                 return c;
             }
             
-            static int n = 0;
+            static int visits = 0;
 
             /// <summary>
             /// Packs the current fill colour as A&lt;&lt;24 | R&lt;&lt;16 | G&lt;&lt;8 | B. Opaque
@@ -96,8 +96,8 @@ namespace Risovalka.NET
             }
 
             /// <summary>
-            /// Marks every connected pixel in tmp, moving through the four neighbours. Pixels
-            /// already marked or flagged in bf stop it. Left and up moves need x or y above 1.
+            /// Marks every connected pixel in filled, moving through the four neighbours. Pixels
+            /// already marked or flagged in walls stop it. Left and up moves need x or y above 1.
             /// Pixels still to visit wait on a stack of their own, so a large region cannot
             /// overflow the thread's stack.
             /// </summary>
@@ -112,10 +112,10 @@ namespace Risovalka.NET
                         shortpoint p = todo.Pop();
                         x = p.x;
                         y = p.y;
-                        n++;
-                        if (tmp[x, y] || bf[x, y])
+                        visits++;
+                        if (filled[x, y] || walls[x, y])
                             continue;
-                        tmp[x, y] = true;
+                        filled[x, y] = true;
                         if (x > 1)
                             todo.Push(new shortpoint(x - 1, y));
                         if(y>1)
@@ -155,8 +155,8 @@ namespace Risovalka.NET
                     int row_bytes = (wb.PixelWidth * wb.Format.BitsPerPixel + 7) / 8;
                     wb.CopyPixels(buffer, row_bytes, 0);
                     baseColor = GetPixel(buffer, x, y, w);
-                    bf = new bool[wb.PixelWidth, wb.PixelHeight];
-                    tmp = new bool[wb.PixelWidth, wb.PixelHeight];
+                    walls = new bool[wb.PixelWidth, wb.PixelHeight];
+                    filled = new bool[wb.PixelWidth, wb.PixelHeight];
                     int i,j;
                     for(i=1;i<h;i++)
                         for (j = 1; j < w; j++)
@@ -164,7 +164,7 @@ namespace Risovalka.NET
                             // Any pixel whose colour differs from the clicked pixel becomes a wall
                             // for the fill.
                             if (GetPixel(buffer, j, i, w) != baseColor)
-                                bf[j, i] = true;
+                                walls[j, i] = true;
                         }
                     ParameterizedThreadStart pts=new ParameterizedThreadStart(RePaint);
                     // The fill keeps its own stack of pixels, so the thread's default stack is
@@ -178,7 +178,7 @@ namespace Risovalka.NET
                     for (i = 1; i < wb.PixelHeight; i++)
                         for (j = 1; j < wb.PixelWidth; j++)
                         {
-                            if (tmp[j, i])
+                            if (filled[j, i])
                                 buffer[j+(i-1)*wb.PixelWidth-1] = Color2Int(currentColor);
                         }
                     Int32Rect rect = new Int32Rect(0, 0, wb.PixelWidth, wb.PixelHeight);
