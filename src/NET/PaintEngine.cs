@@ -43,18 +43,17 @@ namespace Risovalka.NET
             static int visits = 0;
 
             /// <summary>
-            /// Packs the current fill colour as A&lt;&lt;24 | R&lt;&lt;16 | G&lt;&lt;8 | B. Opaque
+            /// Packs a colour as A&lt;&lt;24 | R&lt;&lt;16 | G&lt;&lt;8 | B. Opaque
             /// red gives 0xFFFF0000.
             /// </summary>
             static uint Color2Int(Color c)
             {
-                uint result,A,R,G,B;
-                A = ((uint)currentColor.A) << 24;
-                R = ((uint)currentColor.R) << 16;
-                G = ((uint)currentColor.G) << 8;
-                B=currentColor.B;
-                result = A + R + G + B;
-                return result;
+                uint A,R,G,B;
+                A = ((uint)c.A) << 24;
+                R = ((uint)c.R) << 16;
+                G = ((uint)c.G) << 8;
+                B=c.B;
+                return A + R + G + B;
             }
 
             /// <summary>
@@ -103,32 +102,25 @@ namespace Risovalka.NET
             /// </summary>
             private static void paint(short x, short y)
             {
-                try
+                Stack<shortpoint> todo = new Stack<shortpoint>();
+                todo.Push(new shortpoint(x, y));
+                while (todo.Count > 0)
                 {
-                    Stack<shortpoint> todo = new Stack<shortpoint>();
-                    todo.Push(new shortpoint(x, y));
-                    while (todo.Count > 0)
-                    {
-                        shortpoint p = todo.Pop();
-                        x = p.x;
-                        y = p.y;
-                        visits++;
-                        if (filled[x, y] || walls[x, y])
-                            continue;
-                        filled[x, y] = true;
-                        if (x > 1)
-                            todo.Push(new shortpoint(x - 1, y));
-                        if(y>1)
-                            todo.Push(new shortpoint(x, y - 1));
-                        if (x < w - 1)
-                            todo.Push(new shortpoint(x + 1, y));
-                        if(y<h-1)
-                            todo.Push(new shortpoint(x, y + 1));
-                    }
-                }
-                catch (Exception e)
-                {
-                    throw e;
+                    shortpoint p = todo.Pop();
+                    x = p.x;
+                    y = p.y;
+                    visits++;
+                    if (filled[x, y] || walls[x, y])
+                        continue;
+                    filled[x, y] = true;
+                    if (x > 1)
+                        todo.Push(new shortpoint(x - 1, y));
+                    if(y>1)
+                        todo.Push(new shortpoint(x, y - 1));
+                    if (x < w - 1)
+                        todo.Push(new shortpoint(x + 1, y));
+                    if(y<h-1)
+                        todo.Push(new shortpoint(x, y + 1));
                 }
             }
 
@@ -147,8 +139,8 @@ namespace Risovalka.NET
                     ps.DestinationFormat = PixelFormats.Bgr32;
                     ps.EndInit();
                     WriteableBitmap wb = new WriteableBitmap(ps);
-                    w = (int)wb.PixelWidth;
-                    h = (int)wb.PixelHeight;
+                    w = wb.PixelWidth;
+                    h = wb.PixelHeight;
                     uint[] buffer = new uint[wb.PixelWidth * wb.PixelHeight];
                     // Stride rounded up to whole bytes. For example, 100 pixels at 32 bpp give 400
                     // bytes per row.
@@ -166,10 +158,9 @@ namespace Risovalka.NET
                             if (GetPixel(buffer, j, i, w) != baseColor)
                                 walls[j, i] = true;
                         }
-                    ParameterizedThreadStart pts=new ParameterizedThreadStart(RePaint);
                     // The fill keeps its own stack of pixels, so the thread's default stack is
                     // enough. Join makes the call synchronous.
-                    Thread th = new Thread(pts);
+                    Thread th = new Thread(RePaint);
                     th.Start(new shortpoint(x, y));
                     th.Join();
                     if (exception != null)

@@ -298,7 +298,7 @@ namespace Risovalka.NET
         /// </summary>
         private void MyList_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            MyScroll.RaiseEvent((RoutedEventArgs)e);
+            MyScroll.RaiseEvent(e);
         }
     }
 }
