@@ -68,7 +68,7 @@ namespace Risovalka.NET
                     this.x=(short)x;
                     this.y=(short)y;
                 }
-            };
+            }
 
 
             public static void setColor(Color c)

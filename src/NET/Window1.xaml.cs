@@ -35,7 +35,7 @@ namespace Risovalka.NET
             {
                 if(p.Equals(e))
                     result=true;
-            };
+            }
             return result;
         }
 
@@ -49,7 +49,6 @@ namespace Risovalka.NET
             foreach (FileInfo file in dir.GetFiles())
                 if (IsPic(file.Extension))
                 {
-                    // ... create the image.
                     Image item = new Image();
                     item.Source = new BitmapImage(new Uri(file.FullName));
                     item.Width = 125;
